@@ -23,6 +23,7 @@ using static FenvaTo.Models.Keyboard;
 using FormsScreen = System.Windows.Forms.Screen;
 using KeysVK = System.Windows.Forms.Keys;
 using Keyboard = FenvaTo.Models.Keyboard;
+using InputBinding = FenvaTo.Models.InputBinding;
 using Key = System.Windows.Input.Key;
 
 namespace FenvaTo
@@ -381,7 +382,7 @@ public partial class MainWindow : Window
                     {
                         break;
                     }
-                    if (keyboardHistory.keys[j].key.type == (uint)Input_Type.INPUT_KEYBOARD)
+                    if (keyboardHistory.keys[j].key.type == (uint)INPUT_TYPE.INPUT_KEYBOARD)
                     {
                         containedKeyboard = true;
                     }
@@ -430,7 +431,7 @@ public partial class MainWindow : Window
                 pressedAlt = keyboardHistory.keys[j].key.U.ki.wScan;
                 break;
             }
-            if (keyboardHistory.keys[j].key.type == (uint)Input_Type.INPUT_KEYBOARD)
+            if (keyboardHistory.keys[j].key.type == (uint)INPUT_TYPE.INPUT_KEYBOARD)
             {
                 containedInput = true;
             }

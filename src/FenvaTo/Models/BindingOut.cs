@@ -170,7 +170,7 @@ namespace FenvaTo.Models{
     /// Rejects negative lengths and lengths longer than the bytes left after the field itself. For
     /// example, with 10 bytes left after a 4-byte field, any length above 6 throws.
     /// </summary>
-    private static int ReadLength(byte[] buf, int current) {
+    internal static int ReadLength(byte[] buf, int current) {
       int length = BitConverter.ToInt32(buf, current);
       if (length < 0 || length > buf.Length - current - 4)
         throw new ArgumentOutOfRangeException(nameof(buf), "Length field exceeds the remaining data.");

@@ -1,0 +1,124 @@
+// Stand-in for the program's hidden string table. FenvaTo keeps its text (labels, messages, names,
+// resource keys and paths) behind these calls, and the table itself is not among the sources. The
+// strings stay hidden: each entry the code calls returns a placeholder made from its number, so the
+// placeholders are distinct and hold no format braces.
+namespace Localization
+{
+    public static class StringTable
+    {
+        private static string Placeholder(int number) => "#" + number;
+
+        public static string GetString1() => Placeholder(1);
+        public static string GetString2() => Placeholder(2);
+        public static string GetString3() => Placeholder(3);
+        public static string GetString4() => Placeholder(4);
+        public static string GetString5() => Placeholder(5);
+        public static string GetString6() => Placeholder(6);
+        public static string GetString7() => Placeholder(7);
+        public static string GetString8() => Placeholder(8);
+        public static string GetString9() => Placeholder(9);
+        public static string GetString10() => Placeholder(10);
+        public static string GetString11() => Placeholder(11);
+        public static string GetString12() => Placeholder(12);
+        public static string GetString13() => Placeholder(13);
+        public static string GetString14() => Placeholder(14);
+        public static string GetString15() => Placeholder(15);
+        public static string GetString16() => Placeholder(16);
+        public static string GetString17() => Placeholder(17);
+        public static string GetString18() => Placeholder(18);
+        public static string GetString19() => Placeholder(19);
+        public static string GetString20() => Placeholder(20);
+        public static string GetString21() => Placeholder(21);
+        public static string GetString22() => Placeholder(22);
+        public static string GetString23() => Placeholder(23);
+        public static string GetString24() => Placeholder(24);
+        public static string GetString25() => Placeholder(25);
+        public static string GetString26() => Placeholder(26);
+        public static string GetString27() => Placeholder(27);
+        public static string GetString28() => Placeholder(28);
+        public static string GetString29() => Placeholder(29);
+        public static string GetString30() => Placeholder(30);
+        public static string GetString31() => Placeholder(31);
+        public static string GetString32() => Placeholder(32);
+        public static string GetString33() => Placeholder(33);
+        public static string GetString34() => Placeholder(34);
+        public static string GetString35() => Placeholder(35);
+        public static string GetString36() => Placeholder(36);
+        public static string GetString37() => Placeholder(37);
+        public static string GetString38() => Placeholder(38);
+        public static string GetString39() => Placeholder(39);
+        public static string GetString40() => Placeholder(40);
+        public static string GetString41() => Placeholder(41);
+        public static string GetString42() => Placeholder(42);
+        public static string GetString43() => Placeholder(43);
+        public static string GetString44() => Placeholder(44);
+        public static string GetString45() => Placeholder(45);
+        public static string GetString46() => Placeholder(46);
+        public static string GetString47() => Placeholder(47);
+        public static string GetString48() => Placeholder(48);
+        public static string GetString49() => Placeholder(49);
+        public static string GetString50() => Placeholder(50);
+        public static string GetString51() => Placeholder(51);
+        public static string GetString52() => Placeholder(52);
+        public static string GetString53() => Placeholder(53);
+        public static string GetString54() => Placeholder(54);
+        public static string GetString56() => Placeholder(56);
+        public static string GetString57() => Placeholder(57);
+        public static string GetString58() => Placeholder(58);
+        public static string GetString59() => Placeholder(59);
+        public static string GetString60() => Placeholder(60);
+        public static string GetString61() => Placeholder(61);
+        public static string GetString62() => Placeholder(62);
+        public static string GetString63() => Placeholder(63);
+        public static string GetString64() => Placeholder(64);
+        public static string GetString65() => Placeholder(65);
+        public static string GetString66() => Placeholder(66);
+        public static string GetString67() => Placeholder(67);
+        public static string GetString68() => Placeholder(68);
+        public static string GetString69() => Placeholder(69);
+        public static string GetString70() => Placeholder(70);
+        public static string GetString85() => Placeholder(85);
+        public static string GetString86() => Placeholder(86);
+        public static string GetString89() => Placeholder(89);
+        public static string GetString90() => Placeholder(90);
+        public static string GetString91() => Placeholder(91);
+        public static string GetString92() => Placeholder(92);
+        public static string GetString93() => Placeholder(93);
+        public static string GetString94() => Placeholder(94);
+        public static string GetString95() => Placeholder(95);
+        public static string GetString96() => Placeholder(96);
+        public static string GetString97() => Placeholder(97);
+        public static string GetString98() => Placeholder(98);
+        public static string GetString99() => Placeholder(99);
+        public static string GetString100() => Placeholder(100);
+        public static string GetString101() => Placeholder(101);
+        public static string GetString102() => Placeholder(102);
+        public static string GetString103() => Placeholder(103);
+        public static string GetString104() => Placeholder(104);
+        public static string GetString105() => Placeholder(105);
+        public static string GetString106() => Placeholder(106);
+        public static string GetString107() => Placeholder(107);
+        public static string GetString108() => Placeholder(108);
+        public static string GetString109() => Placeholder(109);
+        public static string GetString110() => Placeholder(110);
+        public static string GetString111() => Placeholder(111);
+        public static string GetString112() => Placeholder(112);
+        public static string GetString113() => Placeholder(113);
+        public static string GetString114() => Placeholder(114);
+        public static string GetString115() => Placeholder(115);
+        public static string GetString116() => Placeholder(116);
+        public static string GetString117() => Placeholder(117);
+        public static string GetString118() => Placeholder(118);
+        public static string GetString119() => Placeholder(119);
+        public static string GetString120() => Placeholder(120);
+        public static string GetString121() => Placeholder(121);
+        public static string GetString122() => Placeholder(122);
+        public static string GetString123() => Placeholder(123);
+        public static string GetString124() => Placeholder(124);
+        public static string GetString125() => Placeholder(125);
+        public static string GetString126() => Placeholder(126);
+        public static string GetString284() => Placeholder(284);
+        public static string GetString285() => Placeholder(285);
+        public static string GetString286() => Placeholder(286);
+    }
+}
