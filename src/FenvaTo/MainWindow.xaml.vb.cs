@@ -170,6 +170,16 @@ public partial class MainWindow : Window
         }
     }
 
+    public static readonly DependencyProperty TargetMonitorProperty = DependencyProperty.Register("TargetMonitor", typeof(Monitor), typeof(MainWindow), new PropertyMetadata(new PropertyChangedCallback(MainWindow.OnTargetMonitorChanged)));
+
+    public Monitor TargetMonitor
+    {
+        get => (Monitor)GetValue(TargetMonitorProperty);
+        set => SetValue(TargetMonitorProperty, value);
+    }
+
+    public List<Monitor> Monitors { get; } = Monitor.FromScreens(FormsScreen.AllScreens);
+
     private static void OnTargetMonitorChanged(DependencyObject target, DependencyPropertyChangedEventArgs e)
     {
         // A new value that is not a Monitor makes the cast null, and reading screen then throws.
@@ -320,6 +330,7 @@ public partial class MainWindow : Window
         KListener.MouseWheel += new Action<object, int, int, int>(this.OnMouseWheel);
         KListener.MouseMove += new Action<object, int, int>(this.OnMouseMove);
         InitializeComponent();
+        TargetMonitor = Monitors.First(monitor => monitor.screen.Primary);
         Init_keyboardMenu();
         _ = LoadProfiles();
         CreateJoystick();

@@ -297,7 +297,7 @@ namespace FenvaTo.Models
 
                 foreach (KeyTime key in inputBinding.send.keys)
                 {
-                    Keyboard.SendNow(key.key);
+                    Keyboard.SendNow(MousePositioningFix(key.key));
                     await Task.Delay(key.time);
                     if (cancelationIdx != this.cancellationIdx)
                         return;
