@@ -337,7 +337,6 @@ public partial class MainWindow : Window
         // The poll loop runs on a thread-pool thread for the life of the process; each pass hands
         // the real work back to the UI thread.
         App.mainLoop = Task.Run(PollLoop);
-        ToggleRecorder.Instance.Start();
     }
 
     /// <summary>
