@@ -200,7 +200,8 @@ namespace FenvaTo.Models{
     public JoystickBinding ToJoystickBinding(Profile profile) {
       if (this.id == Guid.Empty)
         this.id = Guid.NewGuid();
-      JoystickBinding j = new JoystickBinding(MainWindow.GetBindingSessionId(), profile) {id = this.id,Bound = bound, val = val, offset = (SharpDX.DirectInput.JoystickOffset)offset };
+      JoystickBinding j = new JoystickBinding(MainWindow.GetBindingSessionId(), profile) {id = this.id,Bound = bound, val = val, offset = (SharpDX.DirectInput.JoystickOffset)offset,
+        JoystickBindingText = bound ? JoystickBinding.GetCommand((SharpDX.DirectInput.JoystickOffset)offset, val) : null };
       j.BindInput(this.toggleSequences, this.bindingText);
       j.Description = description;
       j.IsVoiceBinding = this.voiceBinding;
