@@ -434,6 +434,7 @@ namespace FenvaTo.Models
         {
             Stop();
             toggleSequences = new ToggleNode[0];
+            toggleSequenceIndex = 0;
             
             System.Windows.Application.Current?.Dispatcher?.Invoke(
                 () => { return this.KBMBindingText = StringTable.GetString85(); });
