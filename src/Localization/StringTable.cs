@@ -1,7 +1,7 @@
 // Stand-in for the program's hidden string table. FenvaTo keeps its text (labels, messages, names,
-// resource keys and paths) behind these calls, and the table itself is not among the sources. The
-// strings stay hidden: each entry the code calls returns a placeholder made from its number, so the
-// placeholders are distinct and hold no format braces.
+// resource keys and paths) behind these calls, and the table itself is not among the sources, so
+// the strings stay hidden: none is guessed or decoded here. Each entry the code calls returns a
+// placeholder made from its number; the placeholders are distinct and hold no format braces.
 namespace Localization
 {
     public static class StringTable
