@@ -201,8 +201,8 @@ public partial class MainWindow : Window
     /// Interlocked keeps them unique if more than one thread asks, and the first id handed out is
     /// 1.
     /// </summary>
-    private static int sessionIdBinding = 0;
-    private static int sessionIdBindingProfile = 0;
+    private static int sessionIdBinding;
+    private static int sessionIdBindingProfile;
 
     public static int GetBindingSessionId() => Interlocked.Increment(ref sessionIdBinding);
 
