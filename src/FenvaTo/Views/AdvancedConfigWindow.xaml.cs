@@ -81,6 +81,9 @@ namespace FenvaTo.Views
 
         public AdvancedConfigWindow()
         {
+            MacroStart = new ObservableCollection<ObservableAdditionalCommand>();
+            Repeat = new ObservableCollection<ObservableAdditionalCommand>();
+            MacroEnd = new ObservableCollection<ObservableAdditionalCommand>();
             InitializeComponent();
         }
 
