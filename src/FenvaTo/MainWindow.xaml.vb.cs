@@ -643,7 +643,7 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// Profiles are saved on closing, and the write runs on a task that is not awaited.
+    /// Profiles are saved on closing, and closing waits for the write to finish.
     /// </summary>
     private void OnWindowClosed(object sender, CancelEventArgs e)
     {
@@ -658,7 +658,7 @@ public partial class MainWindow : Window
             directInput.Dispose();
         }
 
-        _ = SaveProfiles();
+        SaveProfiles().Wait();
     }
 
     void AddProfile(object sender, RoutedEventArgs e)
