@@ -510,7 +510,7 @@ public partial class MainWindow : Window
             if(appActivated)
             {
                 // Alt is always let through, so Alt stays consistent in the rest of the system.
-                if(e.Key != KeysVK.Alt)
+                if(!JoystickBinding.IsAlt((VirtualKeyShort)e.Key))
                 {
                     handled = true;
                 }
@@ -544,7 +544,7 @@ public partial class MainWindow : Window
         {
             if(appActivated)
             {
-                if(e.Key != KeysVK.Alt)
+                if(!JoystickBinding.IsAlt((VirtualKeyShort)e.Key))
                 {
                     handled = true;
                 }
