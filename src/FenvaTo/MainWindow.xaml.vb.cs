@@ -340,10 +340,10 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// -2 &lt;&lt; 28 is -536870912. Starting this far in the past makes the first "interval
-    /// elapsed" check pass at once, so a controller search happens on the first poll.
+    /// Starting one full interval in the past makes the first "interval elapsed" check pass at
+    /// once, so a controller search happens on the first poll, whatever the uptime.
     /// </summary>
-    int initDirectInputLastInterval = -2 << 28;
+    int initDirectInputLastInterval = Environment.TickCount - initDirectInputInterval;
 
     Task pollTask;
 
@@ -853,13 +853,13 @@ public partial class MainWindow : Window
 
     /// <summary>
     /// Runs on the UI thread through PollLoop. While a device is open the search timer is reset, so
-    /// that after a loss the next search waits a full initDirectInputInterval.
+    /// that after a loss the next search runs at once.
     /// </summary>
     private async Task PollJoystick()
     {
         if (this.joystick != null)
         {
-            this.initDirectInputLastInterval = -2 << 28;
+            this.initDirectInputLastInterval = Environment.TickCount - initDirectInputInterval;
             if (this.joystick.IsDisposed == false)
             {
                 // All events from this poll share the timestamp taken before acquiring.
