@@ -148,7 +148,7 @@ namespace FenvaTo.Models
                 this.joystickBindingActive = Math.Abs(val - (int)short.MaxValue) >= MainWindow.deadzone && Math.Sign(val - (int)short.MaxValue) == Math.Sign(this.val);
             }
             else
-                this.joystickBindingActive = val != -1 && Math.Abs(val - this.val) <= 4500;
+                this.joystickBindingActive = val != -1 && (Math.Abs(val - this.val) <= 4500 || 36000 - Math.Abs(val - this.val) <= 4500);
             
             bool result = false;
             if (this.repeatTask == null || this.repeatTask.IsCompleted)
