@@ -115,13 +115,13 @@ namespace FenvaTo.Views
         }
 
         /// <summary>
-        /// This shows the window only when the owner is a MainWindow; with any other owner it
-        /// returns without opening. A null list in the binding leaves the matching collection at
-        /// its current value instead of clearing it.
+        /// This shows the window only when the owner is a MainWindow and the binding has a
+        /// recorded sequence; otherwise it returns without opening. A null list in the binding
+        /// leaves the matching collection at its current value instead of clearing it.
         /// </summary>
         public void ShowDialog(Window Owner, JoystickBinding binding)
         {
-            if (Owner is MainWindow main)
+            if (Owner is MainWindow main && binding.toggleSequences.Length > 0)
             {
                 this.Owner = main;
                 Binding = binding;
