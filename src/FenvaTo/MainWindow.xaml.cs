@@ -356,7 +356,7 @@ public partial class MainWindow : Window
     bool recordMouse;
     bool recordMouseMove;
     /// <summary>
-    /// Same far-past start as above. The first recorded event therefore gets a very large interval,
+    /// These start far in the past. The first recorded event therefore gets a very large interval,
     /// because it is measured from this value.
     /// </summary>
     int lastKeyboardTick = -2 << 28;
@@ -564,21 +564,21 @@ public partial class MainWindow : Window
         int interval = tick - this.lastKeyboardTick;
         this.lastKeyboardTick = tick;
 
-        VirtualKeyShort arrow = (VirtualKeyShort)e.Key;
-        var scanCode = Keyboard.vk_to_scan[(VirtualKeyShort)e.Key];
+        VirtualKeyShort virtualKey = (VirtualKeyShort)e.Key;
+        var scanCode = Keyboard.vk_to_scan[virtualKey];
 
         // Arrow keys are stored by virtual key, and all other keys by scan code.
-        if (JoystickBinding.IsArrowKey(arrow))
+        if (JoystickBinding.IsArrowKey(virtualKey))
         {
-            keyboardHistory.Add(Keyboard.Input(arrow, down), interval);
+            keyboardHistory.Add(Keyboard.Input(virtualKey, down), interval);
             return;
         }
         var input = Keyboard.Input(scanCode, down);
 
         // For numpad digits and Pause the virtual key is also stored, to go with the scan code.
-        if (arrow >= VirtualKeyShort.NUMPAD0 && arrow <= VirtualKeyShort.NUMPAD9 || VirtualKeyShort.PAUSE == arrow)
+        if (virtualKey >= VirtualKeyShort.NUMPAD0 && virtualKey <= VirtualKeyShort.NUMPAD9 || VirtualKeyShort.PAUSE == virtualKey)
         {
-            input.U.ki.wVk = arrow;
+            input.U.ki.wVk = virtualKey;
         }
 
         keyboardHistory.Add(input, interval);
@@ -645,7 +645,7 @@ public partial class MainWindow : Window
     /// <summary>
     /// Profiles are saved on closing, and closing waits for the write to finish.
     /// </summary>
-    private void OnWindowClosed(object sender, CancelEventArgs e)
+    private void OnWindowClosing(object sender, CancelEventArgs e)
     {
         http.Dispose();
         if (joystick != null)
@@ -686,7 +686,7 @@ public partial class MainWindow : Window
     /// Enter commits the new name. Losing focus also commits it; there is no path that discards the
     /// edit.
     /// </summary>
-    void OnProfileNameChanged(object sender, KeyEventArgs e)
+    void OnProfileNameKeyDown(object sender, KeyEventArgs e)
     {
         if (e.Key == Key.Return)
         {
@@ -695,7 +695,7 @@ public partial class MainWindow : Window
         }
     }
 
-    void CancelProfileNameEdit(object sender, RoutedEventArgs e)
+    void OnProfileNameLostFocus(object sender, RoutedEventArgs e)
     {
         e.Handled = true;
         UpdateProfileName();
@@ -744,18 +744,18 @@ public partial class MainWindow : Window
     /// </summary>
     public static bool ApplicationIsActivated()
     {
-        IntPtr waw = GetForegroundWindow();
-        if (waw == IntPtr.Zero) return false;
+        IntPtr foregroundWindow = GetForegroundWindow();
+        if (foregroundWindow == IntPtr.Zero) return false;
         int localId = Process.GetCurrentProcess().Id;
-        GetWindowThreadProcessId(waw, out var waw2);
-        return waw2 == localId;
+        GetWindowThreadProcessId(foregroundWindow, out var foregroundProcessId);
+        return foregroundProcessId == localId;
     }
 
     [DllImport("user32.dll", CharSet = CharSet.Auto, ExactSpelling = true)]
     private static extern IntPtr GetForegroundWindow();
 
     [DllImport("user32.dll", CharSet = CharSet.Auto, SetLastError = true)]
-    private static extern int GetWindowThreadProcessId(IntPtr waw, out int localId);
+    private static extern int GetWindowThreadProcessId(IntPtr hWnd, out int processId);
 
     /// <summary>
     /// A missing or unreadable file leaves the built-in profiles in place, because every error is
@@ -794,10 +794,10 @@ public partial class MainWindow : Window
             return Task.CompletedTask;
         }
 
-        ProfilesOut node = null;
+        ProfilesOut profilesData = null;
         try
         {
-            node = ProfilesOut.FromProfiles(Profiles);
+            profilesData = ProfilesOut.FromProfiles(Profiles);
         }
         catch (Exception)
         {
@@ -807,8 +807,8 @@ public partial class MainWindow : Window
         {
             try
             {
-                string fullFilePathByte = appPath + StringTable.GetString286();
-                System.IO.File.WriteAllBytes(fullFilePathByte, node.ToBinary());
+                string filePath = appPath + StringTable.GetString286();
+                File.WriteAllBytes(filePath, profilesData.ToBinary());
             }catch (Exception)
             {
             }
@@ -832,14 +832,14 @@ public partial class MainWindow : Window
         }
 
         int tick = Environment.TickCount;
-        Task taken;
+        Task acquire;
         try
         {
-            taken = Task.Run(() =>
+            acquire = Task.Run(() =>
             {
                 joystick.Acquire();
             });
-            while (!taken.IsCompleted && Environment.TickCount - tick < timeout)
+            while (!acquire.IsCompleted && Environment.TickCount - tick < timeout)
             {
                 await Task.Delay(5);
             }
@@ -848,7 +848,7 @@ public partial class MainWindow : Window
         {
             return false;
         }
-        return taken.IsCompleted && !taken.IsFaulted && !taken.IsCanceled;
+        return acquire.IsCompleted && !acquire.IsFaulted && !acquire.IsCanceled;
     }
 
     /// <summary>
@@ -1254,7 +1254,7 @@ public partial class MainWindow : Window
     /// Menu items without a Tag use their Header as the title. Init_keyboardMenu leaves the Tag of
     /// these items null.
     /// </summary>
-    void RecordMouseButtonFinished(object sender, RoutedEventArgs e)
+    void OnRecordMouseMenuItemClick(object sender, RoutedEventArgs e)
     {
         MenuItem item = (MenuItem)sender;
         ToggleRecorder.Title = item.Tag != null ? (string)item.Tag : (string)item.Header;
@@ -1351,7 +1351,7 @@ public partial class MainWindow : Window
     void Init_keyboardMenu()
     {
         var keyboardMenu = GetResource<ContextMenu>(StringTable.GetString8());
-        var menuItem = new BindingOut[][][]
+        var presets = new BindingOut[][][]
         {
             new BindingOut[][]
             {
@@ -1593,24 +1593,24 @@ public partial class MainWindow : Window
 
         // A group with more than one inner array is read as a submenu of submenus; all groups used
         // now have exactly one.
-        for (int i = 0; i < menuItem.Length; i++)
+        for (int i = 0; i < presets.Length; i++)
         {
-            var parentItem0 = keyboardMenu.Items[i] as MenuItem;
-            if (menuItem[i].Length == 1)
+            var groupItem = keyboardMenu.Items[i] as MenuItem;
+            if (presets[i].Length == 1)
             {
-                for (int i1 = 0; i1 < menuItem[i][0].Length; i1++)
+                for (int i1 = 0; i1 < presets[i][0].Length; i1++)
                 {
-                    (parentItem0.Items[i1] as FrameworkElement).Tag = menuItem[i][0][i1];
+                    (groupItem.Items[i1] as FrameworkElement).Tag = presets[i][0][i1];
                 }
             }
             else
             {
-                for (int i1 = 0; i1 < menuItem[i].Length; i1++)
+                for (int i1 = 0; i1 < presets[i].Length; i1++)
                 {
-                    for (int i2 = 0; i2 < menuItem[i][i1].Length; i2++)
+                    for (int i2 = 0; i2 < presets[i][i1].Length; i2++)
                     {
-                        var item0 = parentItem0.Items[i1] as MenuItem;
-                        (item0.Items[i2] as FrameworkElement).Tag = menuItem[i][i1][i2];
+                        var subMenuItem = groupItem.Items[i1] as MenuItem;
+                        (subMenuItem.Items[i2] as FrameworkElement).Tag = presets[i][i1][i2];
                     }
                 }
             }
