@@ -15,11 +15,11 @@ namespace FenvaTo.Models
         public float volumeThreshold = 0.01f;
         public float voiceConfidence = 0.5f;
 
-        public static readonly DependencyProperty IsVoiceBindingProperty = DependencyProperty.Register(StringTable.GetString118(), typeof(bool), typeof(JoystickBinding), new PropertyMetadata((object)false));
+        public static readonly DependencyProperty IsVoiceBindingProperty = DependencyProperty.Register(StringTable.GetString118(), typeof(bool), typeof(JoystickBinding), new PropertyMetadata(false));
 
-        public static readonly DependencyProperty VoiceCommandProperty = DependencyProperty.Register(StringTable.GetString119(), typeof(string), typeof(JoystickBinding), (PropertyMetadata)new PropertyMetadata((object)StringTable.GetString85()));
+        public static readonly DependencyProperty VoiceCommandProperty = DependencyProperty.Register(StringTable.GetString119(), typeof(string), typeof(JoystickBinding), new PropertyMetadata(StringTable.GetString85()));
 
-        public static readonly DependencyProperty DescriptionProperty = DependencyProperty.Register(StringTable.GetString120(), typeof(string), typeof(JoystickBinding), (PropertyMetadata)new PropertyMetadata((object)StringTable.GetString85()));
+        public static readonly DependencyProperty DescriptionProperty = DependencyProperty.Register(StringTable.GetString120(), typeof(string), typeof(JoystickBinding), new PropertyMetadata(StringTable.GetString85()));
 
         public static readonly DependencyProperty SessionIdProperty = DependencyProperty.Register(StringTable.GetString121(), typeof(int), typeof(JoystickBinding));
 
@@ -27,7 +27,7 @@ namespace FenvaTo.Models
 
         public static readonly DependencyProperty JoystickBindingProperty = DependencyProperty.Register(StringTable.GetString123(), typeof(string), typeof(JoystickBinding));
 
-        public static readonly DependencyProperty KBMBindingProperty = DependencyProperty.Register(StringTable.GetString124(), typeof(string), typeof(JoystickBinding), new PropertyMetadata((object)StringTable.GetString85()));
+        public static readonly DependencyProperty KBMBindingProperty = DependencyProperty.Register(StringTable.GetString124(), typeof(string), typeof(JoystickBinding), new PropertyMetadata(StringTable.GetString85()));
 
         public static System.Drawing.Rectangle targetMonitor;
         public Profile profile;
@@ -74,7 +74,7 @@ namespace FenvaTo.Models
             set { SetValue(KBMBindingProperty, value); }
         }
 
-        private static readonly short MIN = 32767;
+        private static readonly short AXIS_CENTER = short.MaxValue;
 
         private static readonly string[] POV_ANGLES = new string[4]
         {
@@ -145,14 +145,12 @@ namespace FenvaTo.Models
                 // An axis is active only when it is at least the deadzone away from centre and on
                 // the same side as the stored sign. With centre 32767 and deadzone 8000, a reading
                 // of 40000 is active when val is +1.
-                this.joystickBindingActive = Math.Abs(val - (int)short.MaxValue) >= MainWindow.deadzone && Math.Sign(val - (int)short.MaxValue) == Math.Sign(this.val);
+                this.joystickBindingActive = Math.Abs(val - short.MaxValue) >= MainWindow.deadzone && Math.Sign(val - short.MaxValue) == Math.Sign(this.val);
             }
             else
                 this.joystickBindingActive = val != -1 && (Math.Abs(val - this.val) <= 4500 || 36000 - Math.Abs(val - this.val) <= 4500);
             
-            bool result = false;
-            if (this.repeatTask == null || this.repeatTask.IsCompleted)
-                result = true;
+            bool repeatDone = this.repeatTask == null || this.repeatTask.IsCompleted;
             
             // A release edge is active-to-inactive. If a repeat is still running, it is cancelled
             // first. The release output is sent only if the last sequence sent was a press
@@ -161,8 +159,8 @@ namespace FenvaTo.Models
             {
                 // This uses int subtraction of tick counts, so it stays correct across the
                 // TickCount wrap.
-                int elapsed = Environment.TickCount - (int) downTime;
-                if (result)
+                int elapsed = Environment.TickCount - downTime;
+                if (repeatDone)
                     InvokeSequence(false, elapsed);
                 else
                 {
@@ -174,7 +172,7 @@ namespace FenvaTo.Models
             else if (this.joystickBindingActive && !this.isClosed)
             {
                 downTime = Environment.TickCount;
-                if (result)
+                if (repeatDone)
                     InvokeSequence(true, 0);
             }
             
@@ -190,11 +188,9 @@ namespace FenvaTo.Models
         /// </summary>
         public void Activate()
         {
-            bool result = false;
-            if (this.repeatTask == null || this.repeatTask.IsCompleted)
-                result = true;
+            bool repeatDone = this.repeatTask == null || this.repeatTask.IsCompleted;
             
-            if (result)
+            if (repeatDone)
                 InvokeSequence(false, 0);
         }
 
@@ -215,7 +211,7 @@ namespace FenvaTo.Models
         /// </summary>
         private void InvokeSequence(bool down, int elapsed)
         {
-            if (this.toggleSequences == null || !this.toggleSequences.Any<ToggleNode>())
+            if (this.toggleSequences == null || !this.toggleSequences.Any())
                 return;
             ToggleNode toggleNode = this.toggleSequences[this.toggleSequenceIndex];
             if (!down)
@@ -226,7 +222,6 @@ namespace FenvaTo.Models
             }
             
             InputBinding inputBinding = null;
-            int index1 = 0;
             if (down)
                 inputBinding = toggleNode.sendDown;
             else
@@ -241,7 +236,6 @@ namespace FenvaTo.Models
                         inputBinding = sendUp.Item2;
                         break;
                     }
-                    ++index1;
                 }
             }
             
@@ -250,7 +244,7 @@ namespace FenvaTo.Models
                 inputBinding.commands.InvokeStart();
                 // With no keys to send, the start and end commands fire immediately and no task is
                 // created, so repeatTask keeps its old value.
-                if (inputBinding.send.keys == null || !inputBinding.send.keys.Any<KeyTime>())
+                if (inputBinding.send.keys == null || !inputBinding.send.keys.Any())
                 {
                     inputBinding.commands.InvokeEnd();
                 }
@@ -329,11 +323,11 @@ namespace FenvaTo.Models
             {
                 if (isPreset)
                 {
-                    var monitorRatioWidth = SystemParameters.PrimaryScreenWidth;
-                    var monitorRatioHeight = SystemParameters.PrimaryScreenHeight;
+                    var primaryWidth = SystemParameters.PrimaryScreenWidth;
+                    var primaryHeight = SystemParameters.PrimaryScreenHeight;
 
-                    var xcoord = ((input.U.mi.dx / 65535.0) * (targetMonitor.Width / monitorRatioWidth) * 65535.0);
-                    var ycoord = ((input.U.mi.dy / 65535.0) * (targetMonitor.Height / monitorRatioHeight) * 65535.0);
+                    var xcoord = ((input.U.mi.dx / 65535.0) * (targetMonitor.Width / primaryWidth) * 65535.0);
+                    var ycoord = ((input.U.mi.dy / 65535.0) * (targetMonitor.Height / primaryHeight) * 65535.0);
 
                     input.U.mi.dx = (int)xcoord + (int)((targetMonitor.X / SystemParameters.PrimaryScreenWidth) * 65535.0);
                     input.U.mi.dy = (int)ycoord + (int)((targetMonitor.Y / SystemParameters.PrimaryScreenHeight) * 65535.0);
@@ -398,9 +392,8 @@ namespace FenvaTo.Models
             this.Bound = false;
             // The text property is a DependencyProperty, so it is set on the UI thread. When there
             // is no Application, for example in tests, it is skipped.
-            Application.Current?.Dispatcher?.Invoke(new System.Func<string>(
-                () => { return this.JoystickBindingText = StringTable.GetString85(); 
-            }), System.Array.Empty<object>());
+            Application.Current?.Dispatcher?.Invoke(
+                () => { return this.JoystickBindingText = StringTable.GetString85(); });
         }
 
         public void BindJoystick(SharpDX.DirectInput.JoystickOffset joyBinding, int val)
@@ -413,7 +406,7 @@ namespace FenvaTo.Models
             if (IsPOV(joyBinding))
                 val = val / 9000 * 9000;
             if (IsAxis(joyBinding))
-                val = Math.Sign(val - (int)JoystickBinding.MIN);
+                val = Math.Sign(val - AXIS_CENTER);
             this.val = val;
             var command = GetCommand(offset, val);
             System.Windows.Application.Current?.Dispatcher?.Invoke(
@@ -475,27 +468,27 @@ namespace FenvaTo.Models
             if (toggleSequences == null)
                 return;
 
-            foreach (var it in toggleSequences)
+            foreach (var node in toggleSequences)
             {
-                if(it.sendDown != null)
-                    it.sendDown.commands.SetDefaultBinding(profile.id, this.id);
-                if (it.sendUp != null)
-                    foreach (var it2 in it.sendUp)
+                if(node.sendDown != null)
+                    node.sendDown.commands.SetDefaultBinding(profile.id, this.id);
+                if (node.sendUp != null)
+                    foreach (var step in node.sendUp)
                     {
-                        if(it2.Item2 != null)
-                            it2.Item2.commands.SetDefaultBinding(profile.id, this.id);
+                        if(step.Item2 != null)
+                            step.Item2.commands.SetDefaultBinding(profile.id, this.id);
                     }
             }
         }
 
         public static bool IsControl(Keyboard.ScanCodeShort s)
         {
-            return s == Keyboard.ScanCodeShort.CONTROL || s == Keyboard.ScanCodeShort.CONTROL || s == Keyboard.ScanCodeShort.CONTROL;
+            return s == Keyboard.ScanCodeShort.CONTROL || s == Keyboard.ScanCodeShort.LCONTROL || s == Keyboard.ScanCodeShort.RCONTROL;
         }
 
         public static bool IsAlt(Keyboard.ScanCodeShort s)
         {
-            return s == Keyboard.ScanCodeShort.MENU || s == Keyboard.ScanCodeShort.MENU || s == Keyboard.ScanCodeShort.MENU;
+            return s == Keyboard.ScanCodeShort.MENU || s == Keyboard.ScanCodeShort.LMENU || s == Keyboard.ScanCodeShort.RMENU;
         }
         
         public static bool IsAlt(Keyboard.VirtualKeyShort s)
@@ -513,7 +506,7 @@ namespace FenvaTo.Models
         
         public static bool IsShift(Keyboard.ScanCodeShort s)
         {
-            return s == Keyboard.ScanCodeShort.SHIFT || s == Keyboard.ScanCodeShort.SHIFT || s == Keyboard.ScanCodeShort.RSHIFT;
+            return s == Keyboard.ScanCodeShort.SHIFT || s == Keyboard.ScanCodeShort.LSHIFT || s == Keyboard.ScanCodeShort.RSHIFT;
         }
         
         public static bool IsModifierKey(Keyboard.ScanCodeShort s)
@@ -537,16 +530,16 @@ namespace FenvaTo.Models
         }
 
         public static bool IsKeydown(Keyboard.INPUT key) =>
-            key.type == 1U && (key.U.ki.dwFlags & Keyboard.KEYEVENTF.KEYUP) == 0;
+            key.type == (uint)Keyboard.INPUT_TYPE.INPUT_KEYBOARD && (key.U.ki.dwFlags & Keyboard.KEYEVENTF.KEYUP) == 0;
 
         public static bool IsKeyup(Keyboard.INPUT key) =>
-            key.type == 1U && (key.U.ki.dwFlags & Keyboard.KEYEVENTF.KEYUP) != 0;
+            key.type == (uint)Keyboard.INPUT_TYPE.INPUT_KEYBOARD && (key.U.ki.dwFlags & Keyboard.KEYEVENTF.KEYUP) != 0;
 
         public static bool IsVK(Keyboard.INPUT key) =>
-            key.type == 1U && (short)key.U.ki.wVk > 0;
+            key.type == (uint)Keyboard.INPUT_TYPE.INPUT_KEYBOARD && (short)key.U.ki.wVk > 0;
 
         public static bool IsScan(Keyboard.INPUT key) =>
-            key.type == 1U && (short)key.U.ki.wScan > 0;
+            key.type == (uint)Keyboard.INPUT_TYPE.INPUT_KEYBOARD && (short)key.U.ki.wScan > 0;
 
         /// <summary>
         /// Sequences with no keyboard events get a fixed label. Mixed keyboard and mouse sequences
@@ -557,11 +550,11 @@ namespace FenvaTo.Models
             if (input.keys == null || input.keys.Count == 0)
                 return StringTable.GetString85();
             
-            bool isKey = input.keys.Any((KeyTime x) => x.key.type == 1U);
+            bool isKey = input.keys.Any(x => x.key.type == (uint)Keyboard.INPUT_TYPE.INPUT_KEYBOARD);
             
             if (isKey)
             {
-                bool isMouse = input.keys.Any((KeyTime x) => x.key.type == 0U);
+                bool isMouse = input.keys.Any(x => x.key.type == (uint)Keyboard.INPUT_TYPE.INPUT_MOUSE);
                 return isMouse ? StringTable.GetString89() + JoystickBinding.GetSequenceString(input) : JoystickBinding.GetSequenceString(input);
             }
 
@@ -572,57 +565,57 @@ namespace FenvaTo.Models
         {
             if (IsButton(offset))
             {
-                return string.Format(StringTable.GetString91(), (object)(offset - SharpDX.DirectInput.JoystickOffset.Buttons0));
+                return string.Format(StringTable.GetString91(), offset - SharpDX.DirectInput.JoystickOffset.Buttons0);
             }
 
             if (IsPOV(offset))
             {
                 return StringTable.GetString92() + (offset == SharpDX.DirectInput.JoystickOffset.PointOfViewControllers0
                            ? StringTable.GetString85()
-                           : string.Format(StringTable.GetString93(), (object)(((int)offset - 28) / 4))) + POV_ANGLES[val / 9000];
+                           : string.Format(StringTable.GetString93(), ((int)offset - 28) / 4)) + POV_ANGLES[val / 9000];
             }
 
             if (offset == SharpDX.DirectInput.JoystickOffset.X && val < 0)
             {
-                return string.Format(StringTable.GetString94(), (object)offset);
+                return string.Format(StringTable.GetString94(), offset);
             }
 
             if (offset == SharpDX.DirectInput.JoystickOffset.X && val >= 0)
             {
-                return string.Format(StringTable.GetString95(), (object)offset);
+                return string.Format(StringTable.GetString95(), offset);
             }
 
             if (offset == SharpDX.DirectInput.JoystickOffset.Y && val < 0)
             {
-                return string.Format(StringTable.GetString96(), (object)offset);
+                return string.Format(StringTable.GetString96(), offset);
             }
 
             if (offset == SharpDX.DirectInput.JoystickOffset.Y && val >= 0)
             {
-                return string.Format(StringTable.GetString97(), (object)offset);
+                return string.Format(StringTable.GetString97(), offset);
             }
 
             if (offset == SharpDX.DirectInput.JoystickOffset.RotationX && val < 0)
             {
-                return string.Format(StringTable.GetString98(), (object)offset);
+                return string.Format(StringTable.GetString98(), offset);
             }
 
             if (offset == SharpDX.DirectInput.JoystickOffset.RotationX && val >= 0)
             {
-                return string.Format(StringTable.GetString99(), (object)offset);
+                return string.Format(StringTable.GetString99(), offset);
             }
 
             if (offset == SharpDX.DirectInput.JoystickOffset.RotationY && val < 0)
             {
-                return string.Format(StringTable.GetString100(), (object)offset);
+                return string.Format(StringTable.GetString100(), offset);
             }
 
             if (offset == SharpDX.DirectInput.JoystickOffset.RotationY && val >= 0)
             {
-                return string.Format(StringTable.GetString101(), (object)offset);
+                return string.Format(StringTable.GetString101(), offset);
             }
 
-            return string.Format(StringTable.GetString102(), val < 0 ? (object)StringTable.GetString104() : (object)StringTable.GetString103(), (object)offset);
+            return string.Format(StringTable.GetString102(), val < 0 ? StringTable.GetString104() : StringTable.GetString103(), offset);
         }
 
         public static string GetSequenceString(InputSequence input)
@@ -638,13 +631,13 @@ namespace FenvaTo.Models
 
             // When every event is a key-up, non-modifier key-ups are listed too, so a release-only
             // sequence still shows its keys.
-            bool isModifierOnly = input.keys.All((KeyTime x) => IsKeyup(x.key));
+            bool isModifierOnly = input.keys.All(x => IsKeyup(x.key));
 
             for (int index = 0; index < input.keys.Count; index++)
             {
                 var key = input.keys[index].key;
 
-                if (key.type != 1U)
+                if (key.type != (uint)Keyboard.INPUT_TYPE.INPUT_KEYBOARD)
                     continue;
 
                 if (IsAlt(key.U.ki.wScan))
@@ -713,22 +706,21 @@ namespace FenvaTo.Models
             string ret = StringTable.GetString85();
             foreach (var key in input)
             {
-                var inputData = key;
-                if (inputData.U.mi.dwFlags.HasFlag((System.Enum) Keyboard.MOUSEEVENTF.LEFTDOWN))
+                if (key.U.mi.dwFlags.HasFlag(Keyboard.MOUSEEVENTF.LEFTDOWN))
                     ret += StringTable.GetString105();
-                if (inputData.U.mi.dwFlags.HasFlag((System.Enum) Keyboard.MOUSEEVENTF.RIGHTDOWN))
+                if (key.U.mi.dwFlags.HasFlag(Keyboard.MOUSEEVENTF.RIGHTDOWN))
                     ret += StringTable.GetString106();
-                if (inputData.U.mi.dwFlags.HasFlag((System.Enum) Keyboard.MOUSEEVENTF.MIDDLEDOWN))
+                if (key.U.mi.dwFlags.HasFlag(Keyboard.MOUSEEVENTF.MIDDLEDOWN))
                     ret += StringTable.GetString107();
-                if (inputData.U.mi.dwFlags.HasFlag((System.Enum) Keyboard.MOUSEEVENTF.XDOWN))
-                    ret += inputData.U.mi.mouseData == Keyboard.MouseEventDataXButtons.XBUTTON1
+                if (key.U.mi.dwFlags.HasFlag(Keyboard.MOUSEEVENTF.XDOWN))
+                    ret += key.U.mi.mouseData == Keyboard.MouseEventDataXButtons.XBUTTON1
                         ? StringTable.GetString109()
                         : StringTable.GetString108();
-                if (!inputData.U.mi.dwFlags.HasFlag((System.Enum) Keyboard.MOUSEEVENTF.WHEEL))
+                if (!key.U.mi.dwFlags.HasFlag(Keyboard.MOUSEEVENTF.WHEEL))
                     continue;
                 
                 // The sign of the wheel delta, read as int, picks the direction word.
-                ret = ret + StringTable.GetString110() + ((int)(uint) inputData.U.mi.mouseData >= 0 ? StringTable.GetString112() : StringTable.GetString111()) + StringTable.GetString113();
+                ret = ret + StringTable.GetString110() + ((int)key.U.mi.mouseData >= 0 ? StringTable.GetString112() : StringTable.GetString111()) + StringTable.GetString113();
             }
             
             return ret;
