@@ -126,7 +126,7 @@ namespace FenvaTo.Models{
       b.voiceConfidence = BitConverter.ToSingle(buf, current);
       current += 4;
 
-      b.voiceBinding = ((buf[current] == 1) ? 1 : 0) == 1;
+      b.voiceBinding = buf[current] == 1;
       current += 1;
       char[] chars = new char[ReadLength(buf, current)];
       current += 4;
@@ -149,7 +149,7 @@ namespace FenvaTo.Models{
         current += 1;
       }
       b.description = new string(chars);
-      b.bound = ((buf[current] == 1) ? 1 : 0) == 1;
+      b.bound = buf[current] == 1;
       current += 1;
       b.offset = BitConverter.ToInt32(buf, current);
       current += 4;
@@ -189,7 +189,6 @@ namespace FenvaTo.Models{
       bindingOut.volumeThreshold = b.volumeThreshold;
       bindingOut.toggleSequences = b.toggleSequences;
       bindingOut.bindingText = b.KBMBindingText;
-      bindingOut.toggleSequences = b.toggleSequences;
       bindingOut.isPreset = b.isPreset;
       return bindingOut;
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using System.Windows.Threading;
 using static FenvaTo.KeyboardHook;
 
 namespace FenvaTo.Models{
@@ -23,11 +22,11 @@ namespace FenvaTo.Models{
       Shift = (System.Windows.Forms.Control.ModifierKeys & Keys.Shift) != 0;
     }
 
-    public HookEventArgs(KBDLLHOOKSTRUCT keyCode) {
-      Key = (System.Windows.Forms.Keys)keyCode.vkCode;
+    public HookEventArgs(KBDLLHOOKSTRUCT hookData) {
+      Key = (System.Windows.Forms.Keys)hookData.vkCode;
       // Alt is taken from the hook flag. Control and Shift still come from the current modifier
       // state.
-      Alt = (keyCode.flags & LLKHF_ALTDOWN) != 0;
+      Alt = (hookData.flags & LLKHF_ALTDOWN) != 0;
       Control = (System.Windows.Forms.Control.ModifierKeys & Keys.Control) != 0;
       Shift = (System.Windows.Forms.Control.ModifierKeys & Keys.Shift) != 0;
     }

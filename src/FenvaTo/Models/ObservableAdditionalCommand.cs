@@ -64,7 +64,7 @@ namespace FenvaTo.Models
         /// <summary>
         /// The target is the profile or binding with the row's session id, else the row's own Guid.
         /// </summary>
-        public static List<AdditionalCommand> ToAddtionalCommands(MainWindow main, ObservableCollection<ObservableAdditionalCommand> rows)
+        public static List<AdditionalCommand> ToAdditionalCommands(MainWindow main, ObservableCollection<ObservableAdditionalCommand> rows)
         {
             var output = new List<AdditionalCommand>(rows.Count);
             foreach (ObservableAdditionalCommand row in rows)

@@ -100,9 +100,9 @@ namespace FenvaTo.Views
                 // DialogResult is set before Close so the caller of ShowDialog sees true.
                 DialogResult = true;
                 Binding.toggleSequences[0].sendUp[0].Item2.repeatCount = RepeatCount;
-                Binding.toggleSequences[0].sendUp[0].Item2.commands.macroStart = ObservableAdditionalCommand.ToAddtionalCommands(main, MacroStart);
-                Binding.toggleSequences[0].sendUp[0].Item2.commands.repeat = ObservableAdditionalCommand.ToAddtionalCommands(main, Repeat);
-                Binding.toggleSequences[0].sendUp[0].Item2.commands.macroEnd = ObservableAdditionalCommand.ToAddtionalCommands(main, MacroEnd);
+                Binding.toggleSequences[0].sendUp[0].Item2.commands.macroStart = ObservableAdditionalCommand.ToAdditionalCommands(main, MacroStart);
+                Binding.toggleSequences[0].sendUp[0].Item2.commands.repeat = ObservableAdditionalCommand.ToAdditionalCommands(main, Repeat);
+                Binding.toggleSequences[0].sendUp[0].Item2.commands.macroEnd = ObservableAdditionalCommand.ToAdditionalCommands(main, MacroEnd);
                 Close();
             }
         }
