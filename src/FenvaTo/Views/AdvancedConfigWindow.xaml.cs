@@ -119,9 +119,9 @@ namespace FenvaTo.Views
         /// recorded sequence; otherwise it returns without opening. A null list in the binding
         /// leaves the matching collection at its current value instead of clearing it.
         /// </summary>
-        public void ShowDialog(Window Owner, JoystickBinding binding)
+        public void ShowDialog(Window owner, JoystickBinding binding)
         {
-            if (Owner is MainWindow main && binding.toggleSequences.Length > 0)
+            if (owner is MainWindow main && binding.toggleSequences.Length > 0)
             {
                 this.Owner = main;
                 Binding = binding;
@@ -169,7 +169,7 @@ namespace FenvaTo.Views
         /// bubbles up from the inner ListViews; comparing against the stored tab keeps a list click
         /// from clearing the selection.
         /// </summary>
-        private void SelectedAction_Changed(object sender, SelectionChangedEventArgs e)
+        private void CommandTabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             e.Handled = true;
             if (selectedTab != CommandTabs.SelectedItem)
