@@ -28,9 +28,9 @@ namespace FenvaTo.Views
         }
 
         /// <summary>
-        /// This hides Window.ShowDialog so the binding is stored before the modal loop starts.
+        /// This overload stores the binding before the modal loop starts.
         /// </summary>
-        public new bool? ShowDialog(JoystickBinding binding)
+        public bool? ShowDialog(JoystickBinding binding)
         {
             this.binding = binding;
             return base.ShowDialog();
